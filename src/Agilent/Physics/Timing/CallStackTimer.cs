@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using Agilent.SAPhysics.Interfaces;
 using Agilent.Physics;
 using Agilent.Physics.Logging;
 
@@ -170,6 +169,7 @@ namespace Agilent.Physics.Timing
         
         private static void PrintTimingTrace(int indent, char indentCharacter, int level, CodeSegment segment)
         {
+            PhysicsTrace.Trace(System.Diagnostics.TraceEventType.Information, TimingTraceLine(indent, indentCharacter, level, segment.Name, segment.Duration));
             double childDuration = 0;
             foreach (CodeSegment child in segment.ChildSegments)
             {
@@ -178,7 +178,9 @@ namespace Agilent.Physics.Timing
             }
             if (IncludeOther && (segment.ChildSegments.Count > 0))
             {
-                var otherDuration = segment.Duration;
+                // The time spent in the segment outside its children, as the last line under it.
+                var otherDuration = segment.Duration - childDuration;
+                PhysicsTrace.Trace(System.Diagnostics.TraceEventType.Information, TimingTraceLine(indent, indentCharacter, level + 1, "Other", otherDuration, true));
             }    
         }
 
