@@ -547,7 +547,7 @@ namespace Agilent.Physics
 
                 if (m_ArrayManagerDouble != null)
                 {
-                    megabytesAvailable = m_ArrayManagerDouble.RemainingLength * 8 / BYTES_IN_A_MEGABYTE;
+                    megabytesAvailable = m_ArrayManagerDouble.RemainingLength * 8 / (double)BYTES_IN_A_MEGABYTE;
                 }
 
                 return megabytesAvailable;
@@ -563,7 +563,7 @@ namespace Agilent.Physics
                 if (m_ArrayManagerFloat != null)
                 {
                     // 4 bytes per float. A full pool gives 8,000,000 × 4 = 32,000,000 bytes.
-                    megabytesAvailable = m_ArrayManagerFloat.RemainingLength * 4 / BYTES_IN_A_MEGABYTE;
+                    megabytesAvailable = m_ArrayManagerFloat.RemainingLength * 4 / (double)BYTES_IN_A_MEGABYTE;
                 }
 
                 return megabytesAvailable;
@@ -579,7 +579,7 @@ namespace Agilent.Physics
                 if (m_ArrayManagerInt != null)
                 {
                     // 4 bytes per int. A full pool gives 16,250,000 × 4 = 65,000,000 bytes.
-                    megabytesAvailable = m_ArrayManagerInt.RemainingLength * 4 / BYTES_IN_A_MEGABYTE;
+                    megabytesAvailable = m_ArrayManagerInt.RemainingLength * 4 / (double)BYTES_IN_A_MEGABYTE;
                 }
 
                 return megabytesAvailable;
@@ -595,7 +595,7 @@ namespace Agilent.Physics
                 if (m_ArrayManagerULong != null)
                 {
                     // 8 bytes per ulong. A full pool gives 17,000 × 8 = 136,000 bytes.
-                    megabytesAvailable = m_ArrayManagerULong.RemainingLength * 8 / BYTES_IN_A_MEGABYTE;
+                    megabytesAvailable = m_ArrayManagerULong.RemainingLength * 8 / (double)BYTES_IN_A_MEGABYTE;
                 }
 
                 return megabytesAvailable;
@@ -611,7 +611,7 @@ namespace Agilent.Physics
                 if (m_ArrayManagerByte != null)
                 {
                     // One byte per element, so there is no multiplier.
-                    megabytesAvailable = m_ArrayManagerByte.RemainingLength / BYTES_IN_A_MEGABYTE;
+                    megabytesAvailable = m_ArrayManagerByte.RemainingLength / (double)BYTES_IN_A_MEGABYTE;
                 }
 
                 return megabytesAvailable;
@@ -626,7 +626,7 @@ namespace Agilent.Physics
 
                 if (m_ArrayManagerIndividualBackingDouble != null)
                 {
-                    megabytesAvailable = m_ArrayManagerIndividualBackingDouble.RemainingLength * 8 / BYTES_IN_A_MEGABYTE;
+                    megabytesAvailable = m_ArrayManagerIndividualBackingDouble.RemainingLength * 8 / (double)BYTES_IN_A_MEGABYTE;
                 }
 
                 return megabytesAvailable;
@@ -641,7 +641,7 @@ namespace Agilent.Physics
 
                 if (m_ArrayManagerIndividualBackingFloat != null)
                 {
-                    megabytesAvailable = m_ArrayManagerIndividualBackingFloat.RemainingLength * 4 / BYTES_IN_A_MEGABYTE;
+                    megabytesAvailable = m_ArrayManagerIndividualBackingFloat.RemainingLength * 4 / (double)BYTES_IN_A_MEGABYTE;
                 }
 
                 return megabytesAvailable;
@@ -656,7 +656,7 @@ namespace Agilent.Physics
 
                 if (m_ArrayManagerIndividualBackingInt != null)
                 {
-                    megabytesAvailable = m_ArrayManagerIndividualBackingInt.RemainingLength * 4 / BYTES_IN_A_MEGABYTE;
+                    megabytesAvailable = m_ArrayManagerIndividualBackingInt.RemainingLength * 4 / (double)BYTES_IN_A_MEGABYTE;
                 }
 
                 return megabytesAvailable;

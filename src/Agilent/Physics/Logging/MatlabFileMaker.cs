@@ -313,6 +313,7 @@ namespace Agilent.Physics.Logging
 			// Write length
 			m_Writer.Seek((int)(m_CellHeaderPosition - 4), SeekOrigin.Begin);
 			m_Writer.Write((UInt32)length);
+			m_Writer.Seek(0, SeekOrigin.End);
 		}
 
 		//-----------------------------------------------------------------------------------------------
@@ -511,12 +512,10 @@ namespace Agilent.Physics.Logging
 				{
 					case (int)MATFILE_DATATYPE.miINT8:
 					case (int)MATFILE_DATATYPE.miUINT8:
-						// A 16-bit char or sbyte/byte widened to Int16 gives 2 bytes from
-						// BitConverter, while the declared size is 1 per element. A bool gives 1
-						// byte.
+						// One byte per element, the declared size: a char keeps its low byte.
 						if (element as Char? != null)
 						{
-							buff = BitConverter.GetBytes((Char)(element as Char?));
+							buff = new byte[] { (byte)(Char)(element as Char?) };
 						}
 						else if (element as Boolean? != null)
 						{
@@ -524,11 +523,11 @@ namespace Agilent.Physics.Logging
 						}
 						else if (element as sbyte? != null)
 						{
-							buff = BitConverter.GetBytes((Int16)(sbyte)(element as sbyte?));
+							buff = new byte[] { (byte)(sbyte)(element as sbyte?) };
 						}
 						else if (element as byte? != null)
 						{
-							buff = BitConverter.GetBytes((Int16)(byte)(element as byte?));
+							buff = new byte[] { (byte)(element as byte?) };
 						}
 						else
 						{
@@ -645,10 +644,11 @@ namespace Agilent.Physics.Logging
 					result = true;
 					Int32 paddedNameLen = (name.Length + 7) & (~7);
 
+					// The payload is padded to 8 bytes, so an odd count gets 4 pad bytes.
+					Int32 dataPaddingLen = (data.Length & 1) * 4;
+
 					m_Writer.Write((UInt32)MATFILE_DATATYPE.miMATRIX);
-					// The extra 4 aligns with 8 when the payload is 4 bytes short of a multiple of
-					// 8. No pad bytes are written in the loop below, though.
-					m_Writer.Write((Int32)((data.Length) * 4 + paddedNameLen + 48 + 4));
+					m_Writer.Write((Int32)((data.Length) * 4 + dataPaddingLen + paddedNameLen + 48));
 					m_Writer.Write((UInt32)MATFILE_DATATYPE.miUINT32);
 					m_Writer.Write((UInt32)8);
 					m_Writer.Write((UInt32)(MATFILE_ARRAYTYPE.mxINT32_CLASS));
@@ -673,6 +673,7 @@ namespace Agilent.Physics.Logging
 						valueD = data[i];
 						m_Writer.Write(valueD);
 					}
+					m_Writer.Write(new byte[dataPaddingLen]);
 				}
 				catch (Exception e)
 				{

@@ -45,11 +45,12 @@ namespace Agilent.Physics.Timing
                 value -= (month * 100);
                 day = (int)(value);
                 value -= day;
-                hours = (int)(value / 0.01);
-                value -= (hours * 0.01);
-                minutes = (int)(value / 0.0001);
-                value -= (minutes * 0.0001);
-                seconds = (int)(value / 0.000001);
+                // The time is read in whole millionths, rounded, so that floating-point error in
+                // the fraction cannot take a unit off a field.
+                int time = (int)Math.Round(value / 0.000001);
+                hours = time / 10000;
+                minutes = time / 100 % 100;
+                seconds = time % 100;
             }
 
             // Handle cal files that do not contain a valid year, month, day.

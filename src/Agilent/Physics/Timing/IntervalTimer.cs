@@ -171,7 +171,7 @@ namespace Agilent.Physics.Timing
             bool retVal = true;
 
             Monitor.Enter(m_Lock);
-            while (m_IntervalCount == 0)
+            while (m_IntervalCount == 0 && retVal)
             {
                 Monitor.Exit(m_Lock); // WaitOne() will completely block if you spam the static assembly delay (i.e. SAAPart2(920).InternalParts.RFFE.ForceStaticTune)
                 try
@@ -206,7 +206,7 @@ namespace Agilent.Physics.Timing
             DelayTimer timer = new DelayTimer(minWait);
 
             Monitor.Enter(m_Lock);
-            while (m_IntervalCount == 0)
+            while (m_IntervalCount == 0 && retVal)
             {
                 Monitor.Exit(m_Lock); // WaitOne() will completely block if you spam the static assembly delay (i.e. SAAPart2(920).InternalParts.RFFE.ForceStaticTune)
                 try
