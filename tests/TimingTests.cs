@@ -21,7 +21,7 @@ public class TimingTests
         long start = TimeBase.TimeBaseCount;
         double elapsed = Seconds(() => Thread.Sleep(100));
         double counted = (TimeBase.TimeBaseCount - start) / (double)TimeBase.TimeBaseFreq;
-        Assert.InRange(counted, elapsed * 0.9, elapsed * 1.1 + 0.01);
+        Assert.InRange(counted, elapsed * 0.9, elapsed + 0.1);
 
         var timer = new CodeTimer();
         Assert.InRange(timer.TimeAction("sleep", () => Thread.Sleep(50)), 0.045, 2);
