@@ -1,5 +1,7 @@
 using System;
 using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
 using System.Xml.Serialization;
 using Agilent.Common.MemoryManager;
 using Agilent.Physics;
@@ -208,6 +210,16 @@ public class InfrastructureTests
         Assert.True(access.SetStringSAPhysicsRegistryValue("Label", "third"));
         Assert.Equal("third", access.GetStringSAPhysicsRegistryValue("Label"));
         Assert.Equal("third", access.GetRegistryValue(TestRegistry.PhysicsKey, "Label"));
+
+        // Readers of the cache while values are set: each one leaves the lock it entered.
+        bool setting = true;
+        Task[] readers = Enumerable.Range(0, 3).Select(i => Task.Run(() => { while (setting) access.GetStringSAPhysicsRegistryValue("Label"); })).ToArray();
+        for (int n = 0; n < 100; n++)
+        {
+            access.SetStringSAPhysicsRegistryValue("Label", "value " + n);
+        }
+        setting = false;
+        Assert.True(Task.WaitAll(readers, 5000));
     }
 }
 

@@ -28,8 +28,8 @@ public class KeysightTests
         // Peak, negative peak and normal corrections, in dB, for Log, Voltage and Power averaging.
         var expected = new[]
         {
-            new { Sweep = false, Values = new[] { -0.540882, 6.540641, 2.398917, -1.471259, 5.751696, 0.097173, -1.021125, 6.039318, 1.115129 } },
-            new { Sweep = true, Values = new[] { 2.436787, 2.582885, 2.476905, -0.024611, 0.143407, 0.046164, 1.01025, 1.158715, 1.064911 } }
+            new { Sweep = false, Values = new[] { -0.540882, 6.540641, 2.398917, -1.471259, 5.751696, 0.840023, -1.021125, 6.039318, 0.369691 } },
+            new { Sweep = true, Values = new[] { 2.436787, 2.582885, 2.476905, -0.024611, 0.143407, 0.046696, 1.01025, 1.158715, 1.06441 } }
         };
         foreach (var row in expected)
         {
@@ -49,8 +49,8 @@ public class KeysightTests
         Assert.Equal(1.049, Correction(DetectorMode.EmiAverage, VBWAverageType.Log, true));
         Assert.Equal(0, Correction(DetectorMode.RmsAverage, VBWAverageType.Log, true));
         Assert.Equal(2.506, Correction(DetectorMode.Sample, VBWAverageType.Log, true));
-        Assert.Equal(0, Correction(DetectorMode.ZeroSpan, VBWAverageType.Voltage, false));
-        Assert.Equal(1.049, Correction(DetectorMode.Sample, VBWAverageType.Power, false));
+        Assert.Equal(1.049, Correction(DetectorMode.ZeroSpan, VBWAverageType.Voltage, false));
+        Assert.Equal(0, Correction(DetectorMode.Sample, VBWAverageType.Power, false));
         Assert.Equal(0, Correction(DetectorMode.SampleBlank, VBWAverageType.Power, false));
     }
 

@@ -86,9 +86,10 @@ public class MathTests
     [Fact]
     public void DownhillSimplexFindsMinima()
     {
-        DownhillSimplex.Point p = DownhillSimplex.FindMinimum((a, b) => (a - 1) * (a - 1) + (b + 2) * (b + 2), 0, 1, 0, 1);
-        Assert.Equal(1, p[0], 4);
-        Assert.Equal(-2, p[1], 4);
+        // A narrow valley needs the contraction to step towards the worst vertex.
+        DownhillSimplex.Point p = DownhillSimplex.FindMinimum((a, b) => (a - 1) * (a - 1) + 1000 * (b - 2) * (b - 2), 0, 1, 0, 1);
+        Assert.Equal(1, p[0], 5);
+        Assert.Equal(2, p[1], 5);
 
         p = DownhillSimplex.FindMinimum((a, b) => 100 * Math.Pow(b - a * a, 2) + Math.Pow(1 - a, 2), -1.2, 0.5, 1, 0.5);
         Assert.Equal(1, p[0], 3);
@@ -100,6 +101,9 @@ public class MathTests
             new DownhillSimplex.Variable(1, 0.5, 0, 2), new DownhillSimplex.Variable(1, 0.5));
         Assert.Equal(2, p[0], 4);
         Assert.True(lowestA >= 0 && highestA <= 2);
+        p = DownhillSimplex.FindMinimum((a, b, c) => (a - 5) * (a - 5) + (b + 1) * (b + 1) + (c - 0.5) * (c - 0.5),
+            new DownhillSimplex.Variable(1, 0.3, 0, 2), new DownhillSimplex.Variable(0, 1), new DownhillSimplex.Variable(2, 0.5, 1, 3));
+        Assert.Equal(new double[] { 2, -1, 1 }, new[] { p[0], p[1], p[2] }, new Tolerance(1e-4));
 
         int steps = 0;
         DownhillSimplex.FindMinimum((a, b) => a * a + b * b, s => ++steps == 5, 10, 1, 10, 1);

@@ -52,6 +52,8 @@ public class RequirementsTests
 
         var factory = new RequirementsFactory("Algorithm");
         factory.Build();
+        // The rules file is closed once read, so it can be written again at once.
+        File.WriteAllText(TestRegistry.HardwarePath + "GenovaAlgorithmManager.xml", Rules);
 
         // The one element the shipped schema rejects is reported, and the rules after it still load.
         PhysicsInformation problem = HadsErrorBuilder.Instance.PhysicsInformation.Single();

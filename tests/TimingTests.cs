@@ -23,6 +23,11 @@ public class TimingTests
         double counted = (TimeBase.TimeBaseCount - start) / (double)TimeBase.TimeBaseFreq;
         Assert.InRange(counted, elapsed * 0.9, elapsed + 0.1);
 
+        // Two threads reading at once each get their own count, which never goes back.
+        Func<bool> rising = () => { long last = 0; for (int i = 0; i < 1000000; i++) { long now = TimeBase.TimeBaseCount; if (now < last) return false; last = now; } return true; };
+        Task<bool> other = Task.Run(rising);
+        Assert.True(rising() && other.Result);
+
         var timer = new CodeTimer();
         Assert.InRange(timer.TimeAction("sleep", () => Thread.Sleep(50)), 0.045, 2);
         timer.Start();
@@ -59,6 +64,12 @@ public class TimingTests
         Assert.InRange(Seconds(() => Assert.True(SystemTimer.Tarry(0.002))), 0.002, 1);
         Assert.True(SystemTimer.Tarry(0));
         Assert.False(SystemTimer.Tarry(-1));
+
+        // A delay past what one Sleep takes is waited in chunks, not refused at once.
+        var tarry = new Thread(() => SystemTimer.Tarry(3.0e6));
+        tarry.Start();
+        Assert.False(tarry.Join(300));
+        tarry.Abort();
     }
 
     [Fact]
@@ -129,6 +140,24 @@ public class TimingTests
             Thread.Sleep(300);
             Assert.True(slow.Wait(0.0, 10, abort, true));
             Assert.False(slow.Wait(0.0, 10, abort));
+        }
+
+        // Disabled, no tick comes; enabled again, one thread ticks from the new start.
+        using (var timer = new IntervalTimer(100))
+        {
+            timer.Enabled = true;
+            timer.Wait();
+            timer.Wait();
+            timer.Enabled = false;
+            Assert.False(timer.Wait(300));
+            timer.Enabled = true;
+            Thread.Sleep(350);
+            int ticks = 0;
+            while (timer.Wait(0))
+            {
+                ticks++;
+            }
+            Assert.InRange(ticks, 2, 4);
         }
     }
 

@@ -67,7 +67,6 @@ namespace Agilent.Physics
 		public bool SetStringSAPhysicsRegistryValue(string name, string value)
 		{
 			RegistryKey key = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"SOFTWARE\AGILENT\SA\PHYSICS", RegistryKeyPermissionCheck.ReadWriteSubTree);
-			m_regKeysAccessLock = new Object();
 
 			if (key != null)
 			{

@@ -183,6 +183,8 @@ namespace Agilent.Physics
 				}
 				
 			}
+			// Closed once read, so the rules file is not held open after Build.
+			reqXMLReader.Close();
 		}
 
 		/// <summary>

@@ -30,8 +30,8 @@ namespace Keysight.Physics
         private static Dictionary<VBWAverageType, double> m_CorrectionTable = new Dictionary<VBWAverageType, double>()
             {
                 {VBWAverageType.Log, 2.506}, 
-                {VBWAverageType.Voltage, 0.0 },
-                {VBWAverageType.Power, EmiAverageCorrection }
+                {VBWAverageType.Voltage, EmiAverageCorrection },
+                {VBWAverageType.Power, RmsAverageCorrection }
             };
         private static Dictionary<VBWAverageType, double> m_AMinTable = new Dictionary<VBWAverageType, double>()
             {
@@ -143,11 +143,11 @@ namespace Keysight.Physics
             }
 
             // The peak and negative-peak corrections are combined in the domain that matches the
-            // averaging type: a voltage mean for Power, a dB mean for Log, and a power mean for
+            // averaging type: a power mean for Power, a dB mean for Log, and a voltage mean for
             // Voltage.
             if (traceInfo.AverageType == VBWAverageType.Power)
             {
-                adouble = 20 * Math.Log10((Math.Pow(10, pkdouble / 20) + Math.Pow(10, ngdouble / 20)) / 2);
+                adouble = 10 * Math.Log10((Math.Pow(10, pkdouble / 10) + Math.Pow(10, ngdouble / 10)) / 2);
             }
             else if (traceInfo.AverageType == VBWAverageType.Log)
             {
@@ -155,7 +155,7 @@ namespace Keysight.Physics
             }
             else if (traceInfo.AverageType == VBWAverageType.Voltage)
             {
-                adouble = 10 * Math.Log10((Math.Pow(10, pkdouble / 10) + Math.Pow(10, ngdouble / 10)) / 2);
+                adouble = 20 * Math.Log10((Math.Pow(10, pkdouble / 20) + Math.Pow(10, ngdouble / 20)) / 2);
             }
             return adouble;
         }

@@ -98,11 +98,10 @@ namespace Agilent.Physics.AdvancedMath
             public Point ContractedPoint()
             {
                 Point cog = CenterOfGravityPoint();
-                // The step is half the centroid-to-worst vector, added on the side away from the
-                // worst vertex: centroid (1,1) and worst (3,1) give (0,1). The trial point
-                // therefore lies between the centroid and the reflection, not between the centroid
-                // and the worst vertex.
-                return cog + 0.5 * (cog - m_Points[m_NumSides - 1]);
+                // The step is half the centroid-to-worst vector, towards the worst vertex:
+                // centroid (1,1) and worst (3,1) give (2,1). The trial point therefore lies
+                // between the centroid and the worst vertex.
+                return cog + 0.5 * (m_Points[m_NumSides - 1] - cog);
             }
 
             public Point CenterOfGravityPoint()

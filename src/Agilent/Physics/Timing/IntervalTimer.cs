@@ -55,8 +55,18 @@ namespace Agilent.Physics.Timing
                         // A background thread does not keep the process alive.
                         m_TimerThread.IsBackground = true; // can be destroyed
                         m_StartTime = System.DateTime.Now;
+                        m_TickCount = 0;
                         m_Exiting = false;
                         m_TimerThread.Start();
+                    }
+                    else
+                    {
+                        // The tick thread is stopped before this returns, so no tick arrives once
+                        // the timer is disabled.
+                        Monitor.Enter(m_Lock);
+                        m_Exiting = true;
+                        Monitor.Exit(m_Lock);
+                        m_TimerThread.Join();
                     }
                 }
             }
@@ -105,9 +115,12 @@ namespace Agilent.Physics.Timing
         {
             Monitor.Enter(m_Lock);
             // The count is raised before Set and under the lock, so a waiter that wakes sees the
-            // new tick.
-            m_IntervalCount += 1;
-            m_Signal.Set();
+            // new tick. A thread that is being stopped signals nothing.
+            if (!m_Exiting)
+            {
+                m_IntervalCount += 1;
+                m_Signal.Set();
+            }
             Monitor.Exit(m_Lock);
         }
 

@@ -73,13 +73,13 @@ namespace Agilent.Physics.Timing
         {
             get
             {
-                if (UInt64.MaxValue > 1000.0 * DelayTimer.MaxDelay)
+                if (Int32.MaxValue > 1000.0 * DelayTimer.MaxDelay)
                 {
                     return (DelayTimer.MaxDelay);
                 }
                 else
                 {
-                    return (UInt64.MaxValue / 1000.0 - 1);
+                    return (Int32.MaxValue / 1000.0 - 1);
                 }
             }
         }

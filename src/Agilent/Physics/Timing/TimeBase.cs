@@ -31,10 +31,11 @@ namespace Agilent.Physics.Timing
         {
             get
             {
-                // Each read overwrites one shared static field, and the return value of the call
-                // is ignored.
-                QueryPerformanceCounter(out m_TimeBaseCount);
-                return m_TimeBaseCount;
+                // Each read goes into a local, so threads reading at once each get their own count.
+                // The return value of the call is ignored.
+                long count;
+                QueryPerformanceCounter(out count);
+                return count;
             }
         }
 
