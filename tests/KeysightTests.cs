@@ -61,11 +61,17 @@ public class KeysightTests
         Func<DetectorMode, bool, ImageProtectedTraceMode, double> excursion = (detector, isSweep, mode) =>
             threshold.AutoExcursion(1e3, 1e3, 1e6, VBWAverageType.Log, 16, detector, 0.01, 1001, mode, isSweep);
 
-        foreach (DetectorMode detector in new[] { DetectorMode.Peak, DetectorMode.NegativePeak, DetectorMode.NormalDetector, DetectorMode.RmsCispr, DetectorMode.EmiPeak })
+        foreach (DetectorMode detector in new[] { DetectorMode.Peak, DetectorMode.RmsCispr, DetectorMode.EmiPeak })
         {
             Assert.Equal(8.989909, excursion(detector, true, ImageProtectedTraceMode.SampleAverage), 5);
             Assert.Equal(3.567621, threshold.AutoExcursion(1830, 1e3, 1e6, VBWAverageType.Log, 16, detector, 0.01, 1001, ImageProtectedTraceMode.SampleAverage, false), 5);
         }
+
+        // Negative peak: how far the peak detector reads above it; normal: 1.5 times that.
+        Assert.Equal(2.005862, excursion(DetectorMode.NegativePeak, true, ImageProtectedTraceMode.SampleAverage), 5);
+        Assert.Equal(3.008794, excursion(DetectorMode.NormalDetector, true, ImageProtectedTraceMode.SampleAverage), 5);
+        Assert.Equal(4.759380, threshold.AutoExcursion(1830, 1e3, 1e6, VBWAverageType.Log, 16, DetectorMode.NegativePeak, 0.01, 1001, ImageProtectedTraceMode.SampleAverage, false), 5);
+        Assert.Equal(7.139070, threshold.AutoExcursion(1830, 1e3, 1e6, VBWAverageType.Log, 16, DetectorMode.NormalDetector, 0.01, 1001, ImageProtectedTraceMode.SampleAverage, false), 5);
 
         // Averaging divides sigma by sqrt(n), its square root, its fourth root, or not at all.
         double unaveraged = excursion(DetectorMode.Peak, true, ImageProtectedTraceMode.FIRmsThreeFourthSampleAverage);
@@ -121,8 +127,10 @@ public class KeysightTests
             byte[] sent = Receive(listener, () => RemoteClientSideBufferHelper.HandleRemoteClientBuffers(doubles));
             Assert.Equal(BitConverter.GetBytes(2.0).Concat(BitConverter.GetBytes(3.0)), sent);
 
+            // An address and port are enough: no caller stream is needed.
             var floats = new DataMarshallingObject();
             floats.ClientBuffers.Add(SentTo(listener, new float[] { 1, 2, 3 }, 2));
+            floats.ClientBuffers[0].MarshallerStream = null;
             sent = Receive(listener, () => RemoteClientSideBufferHelper.HandleRemoteClientBuffers(floats));
             Assert.Equal(BitConverter.GetBytes(3.0f), sent);
 

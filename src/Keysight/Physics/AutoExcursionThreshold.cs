@@ -35,9 +35,11 @@ namespace Keysight.Physics
                     // below when there is no sweep.
                     d = DetectorMode.Sample;
                     return AutoExcursionSampleAvgDet(rbw, vbw, span, a, nAvg, d, sweepTime, numPoints, writeMode, isSweep);
-                case DetectorMode.Peak:
                 case DetectorMode.NegativePeak:
+                    return AutoExcursionNegPeak(rbw, vbw, span, a, nAvg, sweepTime, numPoints, writeMode, isSweep);
                 case DetectorMode.NormalDetector:
+                    return AutoExcursionNormalDet(rbw, vbw, span, a, nAvg, sweepTime, numPoints, writeMode, isSweep);
+                case DetectorMode.Peak:
                 case DetectorMode.RmsCispr:
                 case DetectorMode.EmiPeak:
                     return AutoExcursionPeakDet(rbw, vbw, span, a, nAvg, sweepTime, numPoints,
@@ -214,8 +216,10 @@ namespace Keysight.Physics
         #endregion
 
         /// <summary>
-        /// Returns (peak correction - negative-peak correction) × deltaMultiplier. Both corrections
-        /// use the same TraceInfo, and only the detector changes between the two calls.
+        /// Returns (peak correction - negative-peak correction) × deltaMultiplier: how far the peak
+        /// detector reads above the negative peak. CalcCorrection returns both corrections negated,
+        /// so its negative-peak value comes first. Both calls use the same TraceInfo, and only the
+        /// detector changes between them.
         /// </summary>
         private double DeltaExcursionCalc(double rbw, double vbw, double span, double sweepTime, VBWAverageType a, int nAvg, int numPoints, bool isSweep, 
             double deltaMultiplier)
@@ -234,7 +238,7 @@ namespace Keysight.Physics
 
             traceInfo.Detector = DetectorMode.NegativePeak;
             double negPeak = m_bandNoise.CalcCorrection(traceInfo);
-            return (peakN - negPeak) * deltaMultiplier;
+            return (negPeak - peakN) * deltaMultiplier;
         }
     }
 }

@@ -27,9 +27,9 @@ namespace Keysight.Physics
                     // if this algorithm is post processing for some remote unmanaged app, then data stream would not be null and not be remote socket needs
                     // just copy direclty from physics buffer stream to data stream provided from the unmanaged call.
                     var remotable = buffer as IRemotableClientSideBuffer1;
-                    // Buffers that do not implement IRemotableClientSideBuffer1, or that have a
-                    // null MarshallerStream, are skipped completely.
-                    if (remotable != null && remotable.MarshallerStream != null)
+                    // Buffers that do not implement IRemotableClientSideBuffer1 are skipped, and so
+                    // are buffers with neither an address nor a MarshallerStream.
+                    if (remotable != null)
                     {
                         var ipAdd = buffer.IPAddressValue;
                         // The socket path is used only when both an address and a nonzero port are
@@ -95,7 +95,7 @@ namespace Keysight.Physics
                                 }
                             }
                         }
-                        else
+                        else if (remotable.MarshallerStream != null)
                         {
                             var mi = remotable.MarshallerStream;
                             if ((buffer.ClientBuffer).GetType().Equals(typeof(double[])))
