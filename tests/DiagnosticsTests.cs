@@ -1,5 +1,6 @@
 using System;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -130,7 +131,11 @@ public class DiagnosticsTests
     {
         string path = Path.GetTempFileName();
         var maker = new MatlabFileMaker();
+        // The header stays 124 bytes under a culture whose day and month names are not ASCII.
+        CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+        Thread.CurrentThread.CurrentCulture = new CultureInfo("ru-RU");
         Assert.True(maker.Open(path));
+        Thread.CurrentThread.CurrentCulture = culture;
         Assert.True(maker.WriteArrayDouble("trace", new double[] { 1, 2, 3 }));
         Assert.True(maker.WriteDouble("rbw", 4.5));
         maker.Close();

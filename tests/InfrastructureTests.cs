@@ -182,6 +182,15 @@ public class InfrastructureTests
     public void RegistryAccessReadsThePhysicsKey()
     {
         TestRegistry.Prepare();
+        // A key with no values at construction still caches a value set later.
+        using (RegistryKey key = Registry.LocalMachine.CreateSubKey(TestRegistry.PhysicsKey))
+        {
+            Array.ForEach(key.GetValueNames(), key.DeleteValue);
+        }
+        var empty = new RegistryAccess();
+        Assert.True(empty.SetStringSAPhysicsRegistryValue("HardwarePath", TestRegistry.HardwarePath));
+        Assert.Equal(TestRegistry.HardwarePath, empty.GetStringSAPhysicsRegistryValue("HardwarePath"));
+
         using (RegistryKey key = Registry.LocalMachine.CreateSubKey(TestRegistry.PhysicsKey))
         {
             key.SetValue("Count", 5);

@@ -108,6 +108,8 @@ public class MathTests
         int steps = 0;
         DownhillSimplex.FindMinimum((a, b) => a * a + b * b, s => ++steps == 5, 10, 1, 10, 1);
         Assert.Equal(5, steps);
+        // Stopped after one step, it still returns the lowest vertex: the expanded point 0.
+        Assert.Equal(0, DownhillSimplex.FindMinimum(pt => pt[0] * pt[0], s => true, new[] { new DownhillSimplex.Variable(2, 1) })[0]);
     }
 
     [Fact]

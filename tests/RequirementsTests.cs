@@ -6,8 +6,6 @@ using Xunit;
 
 public class RequirementsTests
 {
-    // One element to a line: Build reads each value with ReadInnerXml, which leaves the reader on
-    // the node after the element, and the loop's next Read passes over that node.
     private const string Rules = @"<?xml version=""1.0""?>
 <AlgorithmManager xmlns=""http://tempuri.org/GenovaAlgorithmManager.xsd"">
   <Algorithm name=""Swept"">
@@ -107,6 +105,8 @@ public class RequirementsTests
         Assert.True(Valid(null, null, "B25+B40", none, none, "MXA", "b25", "B40"));
         Assert.False(Valid(null, null, "B25+B40", none, none, "MXA", "B40"));
         Assert.False(Valid(null, null, "!B25", none, none, "MXA", "B25"));
+        // An option name inside a longer one stays whole when the shorter is replaced.
+        Assert.True(Valid(null, null, "B2+B25", none, none, "MXA", "B2", "B25"));
         Assert.True(Valid("true", null, null, none, none, "MXA"));
     }
 

@@ -94,6 +94,11 @@ public class TimingTests
         child.Reset();
         Thread.Sleep(350);
         Assert.True(parent.WaitOne(0));
+
+        // An auto-reset child that is already signalled keeps its signal for the first wait.
+        var signalled = new DelayWaitHandle(0.3, new AutoResetEvent(true));
+        Assert.True(signalled.WaitOne(0));
+        Assert.False(signalled.WaitOne(0));
     }
 
     private static T Within<T>(Func<T> wait)
@@ -159,6 +164,13 @@ public class TimingTests
             }
             Assert.InRange(ticks, 2, 4);
         }
+
+        // Dispose ends a wait that no tick would end.
+        var idle = new IntervalTimer(100);
+        Task waiting = Task.Run(() => idle.Wait());
+        Thread.Sleep(100);
+        idle.Dispose();
+        Assert.True(waiting.Wait(5000));
     }
 
     [Fact]

@@ -170,7 +170,7 @@ namespace Agilent.Physics
 				string[] validFamilies = m_Family.Split('|');
 				bool validfamily = false;
 				// if only one family specfied  as invalid - !PXE
-				if (validFamilies.Length == 1 && validFamilies[0][0] == '!'  &&  String.Compare(family, validFamilies[0].Substring(1)) != 0)
+				if (validFamilies.Length == 1 && validFamilies[0][0] == '!'  &&  String.Compare(family, validFamilies[0].Substring(1), true) != 0)
 				{
 					validfamily = true;
 				}
@@ -210,11 +210,11 @@ namespace Agilent.Physics
 					}
 					if (found)
 					{
-						opsExpression = opsExpression.Replace(testOption, "true");
+						opsExpression = new Regex(@"\b" + testOption + @"\b").Replace(opsExpression, "true");
 					}
 					else
 					{
-						opsExpression = opsExpression.Replace(testOption, "false");
+						opsExpression = new Regex(@"\b" + testOption + @"\b").Replace(opsExpression, "false");
 					}
 					// The evaluation is redone after each substitution. Only the last one, with
 					// every name replaced, decides the result.

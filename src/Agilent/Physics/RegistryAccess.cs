@@ -32,7 +32,7 @@ namespace Agilent.Physics
 			m_regKeysAccessLock = new Object();
 
 			// If the key is missing or has no values, m_saPhysicsRegKeys stays null and every
-			// cached lookup returns null.
+			// cached lookup returns null until a value is set.
 			if (key != null)
 			{
 				try
@@ -76,7 +76,11 @@ namespace Agilent.Physics
 					{
 						key.SetValue(name, value);
 						// The cached copy is updated along with the registry, so later cached
-						// reads see this value.
+						// reads see this value; a key that had no values gets its copy here.
+						if (m_saPhysicsRegKeys == null)
+						{
+							m_saPhysicsRegKeys = new Hashtable();
+						}
 						m_saPhysicsRegKeys[name] = value;
 						return true;
 					}

@@ -36,7 +36,7 @@ namespace Agilent.Physics
 		{
             // The result keeps a trailing separator, because Build appends file names by plain
             // concatenation. It depends on the working directory.
-            return Path.GetFullPath(Environment.CurrentDirectory + m_DeveloperDir);			
+            return Path.GetFullPath(Path.Combine(Environment.CurrentDirectory, m_DeveloperDir));			
 		}
 		
 		/// <summary>
@@ -115,76 +115,90 @@ namespace Agilent.Physics
 			string cust = null;
 
 			Hashtable typeMap = new Hashtable();
-			while (reqXMLReader.Read())
+			try
 			{
-				switch (reqXMLReader.NodeType)
+				// ReadInnerXml leaves the reader on the node after the element, which the loop then
+				// takes as it is instead of reading past it.
+				bool onNextNode = false;
+				while (onNextNode || reqXMLReader.Read())
 				{
-					case XmlNodeType.Element:
-						// A rule element resets the per-rule fields so nothing carries over from
-						// the previous rule.
-						if (String.Compare(reqXMLReader.Name, m_Title) == 0 )
-						{
-							typeMap = new Hashtable();
-							name = reqXMLReader.GetAttribute("name");
-							family = null;
-							requiresValue = null;
-							tValue = null;
-							options = null;
-							cust = null;
-						}
-						else if (String.Compare(reqXMLReader.Name, "Type") == 0)
-						{
-							type = reqXMLReader.GetAttribute("name");
-						}
-						else if (String.Compare(reqXMLReader.Name, "Requires") == 0)
-						{
-							cust = reqXMLReader.GetAttribute("CustomVerifier");
-							// ReadInnerXml moves past the element, so its end element never
-							// reaches this loop.
-							requiresValue = reqXMLReader.ReadInnerXml();
-						}
-						else if (String.Compare(reqXMLReader.Name, "Family") == 0)
-						{
-							family = reqXMLReader.ReadInnerXml();
-						}
-						else if (String.Compare(reqXMLReader.Name, "type") == 0)
-						{
-							// Lowercase "type" is a child holding the value for the enclosing
-							// "Type"; the names are compared case-sensitively.
-							tValue = reqXMLReader.ReadInnerXml();
-						}
-						else if (String.Compare(reqXMLReader.Name, "Options") == 0)
-						{
-							options = reqXMLReader.ReadInnerXml();
-						}
-						else
-						{
-							NewXmlElement(reqXMLReader);
-						}
-						break;
-					case XmlNodeType.EndElement:
-						if (String.Compare(reqXMLReader.Name, m_Title) == 0)
-						{
-							// The rule is built at its end element, after all its children have
-							// been read.
-							GeneralRequirement newHardwareRequirement = NewGeneralRequirement(name, requiresValue, cust, family, options, typeMap);	
-							m_List.Add(newHardwareRequirement);
-						}
-						else if (String.Compare(reqXMLReader.Name, "Type") == 0)
-						{	
-							// A duplicate Type name within one rule makes Hashtable.Add throw.
-							typeMap.Add(type, tValue);
-						}
-						else
-						{
-							NewXmlEndElement(reqXMLReader);
-						}
-						break;
-				}
+					onNextNode = false;
+					switch (reqXMLReader.NodeType)
+					{
+						case XmlNodeType.Element:
+							// A rule element resets the per-rule fields so nothing carries over from
+							// the previous rule.
+							if (String.Compare(reqXMLReader.Name, m_Title) == 0 )
+							{
+								typeMap = new Hashtable();
+								name = reqXMLReader.GetAttribute("name");
+								family = null;
+								requiresValue = null;
+								tValue = null;
+								options = null;
+								cust = null;
+							}
+							else if (String.Compare(reqXMLReader.Name, "Type") == 0)
+							{
+								type = reqXMLReader.GetAttribute("name");
+							}
+							else if (String.Compare(reqXMLReader.Name, "Requires") == 0)
+							{
+								cust = reqXMLReader.GetAttribute("CustomVerifier");
+								// ReadInnerXml moves past the element, so its end element never
+								// reaches this loop.
+								requiresValue = reqXMLReader.ReadInnerXml();
+								onNextNode = true;
+							}
+							else if (String.Compare(reqXMLReader.Name, "Family") == 0)
+							{
+								family = reqXMLReader.ReadInnerXml();
+								onNextNode = true;
+							}
+							else if (String.Compare(reqXMLReader.Name, "type") == 0)
+							{
+								// Lowercase "type" is a child holding the value for the enclosing
+								// "Type"; the names are compared case-sensitively.
+								tValue = reqXMLReader.ReadInnerXml();
+								onNextNode = true;
+							}
+							else if (String.Compare(reqXMLReader.Name, "Options") == 0)
+							{
+								options = reqXMLReader.ReadInnerXml();
+								onNextNode = true;
+							}
+							else
+							{
+								NewXmlElement(reqXMLReader);
+							}
+							break;
+						case XmlNodeType.EndElement:
+							if (String.Compare(reqXMLReader.Name, m_Title) == 0)
+							{
+								// The rule is built at its end element, after all its children have
+								// been read.
+								GeneralRequirement newHardwareRequirement = NewGeneralRequirement(name, requiresValue, cust, family, options, typeMap);	
+								m_List.Add(newHardwareRequirement);
+							}
+							else if (String.Compare(reqXMLReader.Name, "Type") == 0)
+							{	
+								// A duplicate Type name within one rule makes Hashtable.Add throw.
+								typeMap.Add(type, tValue);
+							}
+							else
+							{
+								NewXmlEndElement(reqXMLReader);
+							}
+							break;
+					}
 				
+				}
 			}
-			// Closed once read, so the rules file is not held open after Build.
-			reqXMLReader.Close();
+			finally
+			{
+				// Closed however the read ends, so the rules file is not held open after Build.
+				reqXMLReader.Close();
+			}
 		}
 
 		/// <summary>

@@ -102,7 +102,7 @@ namespace Agilent.Physics
 	{
 		/// <summary>
 		/// Weak references let a token the client drops undisposed be collected. Its entry is
-		/// removed only when RemoveDeadEntries runs in GetToken.
+		/// removed when RemoveDeadEntries runs in GetToken or TokensOutstanding.
 		/// </summary>
 		private IDictionary<Guid, WeakReference> m_OutstandingTokens;
 
@@ -140,9 +140,13 @@ namespace Agilent.Physics
 		/// </summary>
 		public bool TokensOutstanding
 		{
-			// Collected but unpruned tokens still count here. This must not be called after
-			// Dispose, because the dictionary is null then.
-			get { return m_OutstandingTokens.Count != 0; }
+			// Collected tokens are pruned first, so they do not count. This must not be called
+			// after Dispose, because the dictionary is null then.
+			get
+			{
+				RemoveDeadEntries();
+				return m_OutstandingTokens.Count != 0;
+			}
 		}
 
 		/// <summary>

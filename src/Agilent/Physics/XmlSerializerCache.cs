@@ -33,7 +33,10 @@ namespace Agilent.Physics
         {
             LoadIfNecessary(type, null);
             // The entry exists here, because LoadIfNecessary either stores it or throws.
-            return m_cache[type];
+            lock (m_cache)
+            {
+                return m_cache[type];
+            }
         }
 
         /// <summary>
@@ -47,7 +50,10 @@ namespace Agilent.Physics
             // cached serializer whatever overrides are passed, and so does the call without
             // overrides.
             LoadIfNecessary(type, overrides);
-            return m_cache[type];
+            lock (m_cache)
+            {
+                return m_cache[type];
+            }
         }
 
         private void LoadIfNecessary(Type type, XmlAttributeOverrides overrides)

@@ -702,8 +702,10 @@ namespace Agilent.Physics.AdvancedMath
                 simplex = simplex.NextDownhillSimplex(functionToMinimize, variablesArray);
             } while (!convergenceHandler(simplex));
 
-            // The returned best point comes from the ordering done in the last step. After a
-            // shrink or a replacement, the vertices are not re-sorted before returning.
+            // The last step may have put a better point in the last slot, or shrunk the simplex,
+            // so the vertices are scored and sorted again before the best one is returned.
+            simplex.CalcZs(functionToMinimize, variablesArray);
+            simplex.Order();
             return simplex.BestPoint;
         }
 

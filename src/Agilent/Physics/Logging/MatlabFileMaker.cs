@@ -48,9 +48,9 @@ namespace Agilent.Physics.Logging
 
 				// Write Text header
 				DateTime now = DateTime.Now;
-				// A platform running a non-English culture would localise the day and month names
-				// here.
-				string dowText = now.ToString("ddd MMM dd HH':'mm':'ss yyyy");
+				// The day and month names come from the library's culture, not the machine's, so
+				// the header stays ASCII.
+				string dowText = now.ToString("ddd MMM dd HH':'mm':'ss yyyy", PhysicsCulture.DefaultCulture);
 				string headerText = "MATLAB 5.0 MAT-file, Platform: PCWIN, Created on: ";
 				headerText += dowText;
 

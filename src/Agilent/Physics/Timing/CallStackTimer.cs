@@ -119,7 +119,8 @@ namespace Agilent.Physics.Timing
 
         public static void StopSegment(string name)
         {
-            if (!Enabled) { return; }
+            // A segment started while timing was off has nothing to stop.
+            if (!Enabled || m_CurrentSegment == null) { return; }
 
             // Stop timing the current segment.
             m_CurrentSegment.StopTiming();
@@ -139,9 +140,15 @@ namespace Agilent.Physics.Timing
         public static void TimeSegment(string name, Action action)
         {
             if (Enabled){StartSegment(name);}
-            // If action throws, StopSegment is skipped and this segment stays current.
-            action();
-            if (Enabled) { StopSegment(name); }
+            // The segment is stopped even when action throws, so it does not stay current.
+            try
+            {
+                action();
+            }
+            finally
+            {
+                if (Enabled) { StopSegment(name); }
+            }
         }
 
         public static void PrintTimingTrace()

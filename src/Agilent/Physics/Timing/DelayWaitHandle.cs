@@ -15,8 +15,10 @@ namespace Agilent.Physics.Timing
             m_DelayTimer = new DelayTimer(delayTimeIn);
         }
 
+        // The probe takes an auto-reset child's signal, and waits go to the child, so a signal
+        // found is set on the child again.
         public DelayWaitHandle(double delayTimeIn, EventWaitHandle childHandle) :
-            base(childHandle.WaitOne(0), EventResetMode.AutoReset)
+            base(childHandle.WaitOne(0) && childHandle.Set(), EventResetMode.AutoReset)
         {
             m_DelayTimer = new DelayTimer(delayTimeIn);
             m_ChildHandle = childHandle;

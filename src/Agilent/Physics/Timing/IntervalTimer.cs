@@ -271,7 +271,7 @@ namespace Agilent.Physics.Timing
             WaitHandle[] tokens = new WaitHandle[] { m_Signal, abortEvent };
 
             Monitor.Enter(m_Lock);
-            while (m_IntervalCount == 0)
+            while (m_IntervalCount == 0 && result)
             {
                 Monitor.Exit(m_Lock); // WaitOne() will completely block if you spam the static assembly delay (i.e. SAAPart2(920).InternalParts.RFFE.ForceStaticTune)
                 try
@@ -345,13 +345,23 @@ namespace Agilent.Physics.Timing
         {
             if (!m_Disposed)
             {
-                // m_Exiting ends the loop. Only an explicit Dispose aborts and joins the thread;
-                // the finalizer path leaves the thread alone.
+                // m_Exiting ends the loop. Only an explicit Dispose aborts and joins the thread
+                // and closes the signal; the finalizer path leaves both alone.
                 m_Exiting = true;
                 if (disposing && m_TimerThread != null)
                 {
                     m_TimerThread.Abort();
                     m_TimerThread.Join();
+                }
+                if (disposing)
+                {
+                    // A blocked waiter is woken, and gets the lock only once the signal is
+                    // closed, so its next wait fails and it returns.
+                    lock (m_Lock)
+                    {
+                        m_Signal.Set();
+                        m_Signal.Close();
+                    }
                 }
                 m_Disposed = true;
             }
