@@ -71,9 +71,9 @@ namespace Agilent.Physics
                 {
                     // Old & Common way is to process Requirements without custom requirements handlers
                     // e.g. <Requires>LO+RF+IF|FIQ_MainRF</Requires>
-				    char[] a = "+|".ToCharArray();
+				    char[] delimiters = "+|".ToCharArray();
 				    string tempOpsExpression = (m_Requirement.Clone()) as string;
-				    string[] hardwareStrings = m_Requirement.Split(a);
+				    string[] hardwareStrings = m_Requirement.Split(delimiters);
 
 				    foreach (string hardwareName in hardwareStrings)
 				    {
@@ -95,7 +95,7 @@ namespace Agilent.Physics
 						    string expr = m_hashTable[reqName].ToString();	// get the expr -- made of hwnames 
 						    StringBuilder newExpr = new StringBuilder();
 
-						    string[] s = expr.Split(a);
+						    string[] s = expr.Split(delimiters);
 
 						    int indexPos = 0;
 						    for (int i = 0; i < s.Length; ++i)
@@ -188,12 +188,12 @@ namespace Agilent.Physics
 			if (m_Options != null && m_Options != String.Empty)
 			{
 				bool validOption = false;
-				char[] delimeters = "+|".ToCharArray();
+				char[] delimiters = "+|".ToCharArray();
 				string opsExpression = m_Options;
                
 				// Options use the same '+'/'|' grammar. Each name is a case-insensitive prefix
 				// match against the chassis options.
-				string[] srchOptions = m_Options.Split(delimeters);
+				string[] srchOptions = m_Options.Split(delimiters);
 				foreach (string optionName in srchOptions)
 				{
 					bool found = false; 

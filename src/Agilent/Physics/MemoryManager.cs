@@ -221,7 +221,7 @@ namespace Agilent.Physics
             {
                 List<ArraySegmentEx<ulong>> segments = new List<ArraySegmentEx<ulong>>();
 
-                if (m_ArrayManagerInt != null)
+                if (m_ArrayManagerULong != null)
                 {
                     segments = m_ArrayManagerULong.Segments;
                 }

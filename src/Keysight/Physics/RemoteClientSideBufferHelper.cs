@@ -97,20 +97,20 @@ namespace Keysight.Physics
                         }
                         else if (remotable.MarshallerStream != null)
                         {
-                            var mi = remotable.MarshallerStream;
+                            var marshallerStream = remotable.MarshallerStream;
                             if ((buffer.ClientBuffer).GetType().Equals(typeof(double[])))
                             {
                                 var buf = (double[])buffer.ClientBuffer;
                                 // These streams are not disposed, and MarshallerStream stays open
                                 // for the caller.
                                 var rbs = new PhysicsBufferStream<double>(buf, (int)buffer.ClientBufferOffset, buf.Length - (int)buffer.ClientBufferOffset);
-                                rbs.CopyTo(mi);
+                                rbs.CopyTo(marshallerStream);
                             }
                             else if ((buffer.ClientBuffer).GetType().Equals(typeof(float[])))
                             {
                                 var buf = (float[])buffer.ClientBuffer;
                                 var rbs = new PhysicsBufferStream<float>(buf, (int)buffer.ClientBufferOffset, buf.Length - (int)buffer.ClientBufferOffset);
-                                rbs.CopyTo(mi);
+                                rbs.CopyTo(marshallerStream);
                             }
                         }
                     }

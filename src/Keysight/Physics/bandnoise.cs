@@ -62,7 +62,7 @@ namespace Keysight.Physics
                     retVal = -CalcPeakDetectorCorrection(traceInfo, 1, 1);
                     break;
                 case DetectorMode.NegativePeak:
-                    retVal = -CalcNegPeakDectectorCorrection(traceInfo);
+                    retVal = -CalcNegPeakDetectorCorrection(traceInfo);
                     break;
                 case DetectorMode.NormalDetector:
                     retVal = -CalcNormalDetectorCorrection(traceInfo);
@@ -107,7 +107,7 @@ namespace Keysight.Physics
             return retVal;
         }
 
-        private double CalcNegPeakDectectorCorrection(TraceInfo traceInfo)
+        private double CalcNegPeakDetectorCorrection(TraceInfo traceInfo)
         {
             double retVal = 0.0;
             double bMin = m_BMinTable[traceInfo.AverageType];
@@ -130,16 +130,16 @@ namespace Keysight.Physics
 
         private double CalcNormalDetectorCorrection(TraceInfo traceInfo)
         {
-            double adouble = 0.0;
-            double pkdouble = 0.0;
-            double ngdouble = CalcNegPeakDectectorCorrection(traceInfo);
+            double correction = 0.0;
+            double peakCorrection = 0.0;
+            double negPeakCorrection = CalcNegPeakDetectorCorrection(traceInfo);
             if (traceInfo.IsSweep)
             {
-                pkdouble = CalcPeakDetectorCorrection(traceInfo, 2, 1);
+                peakCorrection = CalcPeakDetectorCorrection(traceInfo, 2, 1);
             }
             else
             {
-                pkdouble = CalcPeakDetectorCorrection(traceInfo, 1, 2);
+                peakCorrection = CalcPeakDetectorCorrection(traceInfo, 1, 2);
             }
 
             // The peak and negative-peak corrections are combined in the domain that matches the
@@ -147,17 +147,17 @@ namespace Keysight.Physics
             // Voltage.
             if (traceInfo.AverageType == VBWAverageType.Power)
             {
-                adouble = 10 * Math.Log10((Math.Pow(10, pkdouble / 10) + Math.Pow(10, ngdouble / 10)) / 2);
+                correction = 10 * Math.Log10((Math.Pow(10, peakCorrection / 10) + Math.Pow(10, negPeakCorrection / 10)) / 2);
             }
             else if (traceInfo.AverageType == VBWAverageType.Log)
             {
-                adouble = (pkdouble + ngdouble) / 2;
+                correction = (peakCorrection + negPeakCorrection) / 2;
             }
             else if (traceInfo.AverageType == VBWAverageType.Voltage)
             {
-                adouble = 20 * Math.Log10((Math.Pow(10, pkdouble / 20) + Math.Pow(10, ngdouble / 20)) / 2);
+                correction = 20 * Math.Log10((Math.Pow(10, peakCorrection / 20) + Math.Pow(10, negPeakCorrection / 20)) / 2);
             }
-            return adouble;
+            return correction;
         }
 
         private double CalcQuasiPeakDetectorCorrection(TraceInfo traceInfo)

@@ -226,7 +226,7 @@ namespace Agilent.Physics.AdvancedMath
         /// </remarks>
         public struct Point
         {
-            private double[] m_Vertices;
+            private double[] m_Coordinates;
             private double zValue;
 
             /// <overloads>
@@ -250,8 +250,8 @@ namespace Agilent.Physics.AdvancedMath
                 // Copies the coordinates so that later changes to the caller's array do not move
                 // the point. Copies of the struct still share this array, so writing through the
                 // indexer affects all of them.
-                m_Vertices = new double[verticesIn.Length];
-                verticesIn.CopyTo(m_Vertices, 0);
+                m_Coordinates = new double[verticesIn.Length];
+                verticesIn.CopyTo(m_Coordinates, 0);
                 zValue = double.NaN;
             }
 
@@ -266,8 +266,8 @@ namespace Agilent.Physics.AdvancedMath
             /// </remarks>
             public double this[int i]
             {
-                get { return m_Vertices[i]; }
-                set { m_Vertices[i] = value; }
+                get { return m_Coordinates[i]; }
+                set { m_Coordinates[i] = value; }
             }
 
             public int Length
@@ -276,10 +276,10 @@ namespace Agilent.Physics.AdvancedMath
                 {
                     // A default-constructed Point has no array, and this guard gives it a length
                     // of zero instead of throwing.
-                    if (m_Vertices == null)
+                    if (m_Coordinates == null)
                         return 0;
                     else
-                        return m_Vertices.Length;
+                        return m_Coordinates.Length;
                 }
             }
 
@@ -307,7 +307,7 @@ namespace Agilent.Physics.AdvancedMath
                 {
                     // Iterates over a default-constructed Point's null array, which throws when
                     // enumeration starts.
-                    foreach (double val in m_Vertices)
+                    foreach (double val in m_Coordinates)
                         yield return val;
                 }
             }
@@ -359,7 +359,7 @@ namespace Agilent.Physics.AdvancedMath
                 // The results are built through the array constructor, so every point produced by
                 // arithmetic starts with Z set to NaN and must be evaluated again.
                 double[] retArray = new double[p1.Length];
-                for (int ii = 0; ii < p1.m_Vertices.Length; ii++)
+                for (int ii = 0; ii < p1.m_Coordinates.Length; ii++)
                     retArray[ii] = p1[ii] + p2[ii];
                 return new Point(retArray);
             }
@@ -372,7 +372,7 @@ namespace Agilent.Physics.AdvancedMath
                 }
 
                 double[] retArray = new double[p1.Length];
-                for (int ii = 0; ii < p1.m_Vertices.Length; ii++)
+                for (int ii = 0; ii < p1.m_Coordinates.Length; ii++)
                     retArray[ii] = p1[ii] - p2[ii];
                 return new Point(retArray);
             }
@@ -388,7 +388,7 @@ namespace Agilent.Physics.AdvancedMath
                 double xSqrd = 0.0;
                 for (int ii = 0; ii < this.Length; ii++)
                 {
-                    double diff = m_Vertices[ii] - otherPoint[ii];
+                    double diff = m_Coordinates[ii] - otherPoint[ii];
                     xSqrd += diff * diff;
                 }
 
@@ -407,7 +407,7 @@ namespace Agilent.Physics.AdvancedMath
 
             public override string ToString()
             {
-                return "(" + string.Join(",", m_Vertices) + "=" + zValue.ToString() + ")";
+                return "(" + string.Join(",", m_Coordinates) + "=" + zValue.ToString() + ")";
             }
         }
 
@@ -668,28 +668,28 @@ namespace Agilent.Physics.AdvancedMath
             int numVars = variablesArray.Length;
 
             // Create a collection of points for the simplex
-            Point cogPoint = new Point(variablesArray.Select(var => var.StartValue));
+            Point startPoint = new Point(variablesArray.Select(var => var.StartValue));
             // A simplex in n dimensions needs n+1 vertices: the start point plus one point for
             // each variable.
             var points = new List<Point>(numVars + 1);
-            points.Add(cogPoint); // Add the starting point
+            points.Add(startPoint); // Add the starting point
             
             // The remaining points are calculated per dimension
             for (int varIndex = 0; varIndex < numVars; varIndex++)
             {
-                double[] vertices = new double[numVars];
+                double[] coordinates = new double[numVars];
                 for (int varCopyIndex = 0; varCopyIndex < numVars; varCopyIndex++)
                 {
-                    vertices[varCopyIndex] = variablesArray[varCopyIndex].StartValue;
+                    coordinates[varCopyIndex] = variablesArray[varCopyIndex].StartValue;
                     // Each extra vertex is the start point moved along a single axis by that
                     // variable's first step: start (1,2) with steps (0.5,0.1) gives (1.5,2) and
                     // (1,2.1). A step of zero makes two vertices coincide and flattens the
                     // simplex.
                     if (varIndex == varCopyIndex)
-                        vertices[varCopyIndex] = vertices[varCopyIndex] + variablesArray[varCopyIndex].FirstStep;
+                        coordinates[varCopyIndex] = coordinates[varCopyIndex] + variablesArray[varCopyIndex].FirstStep;
                     // Else, just use the copied start value
                 }
-                points.Add(new Point(vertices));
+                points.Add(new Point(coordinates));
             }
 
             // Create the initial simplex, iterate, and then grab the best point

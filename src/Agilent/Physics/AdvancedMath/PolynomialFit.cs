@@ -19,8 +19,8 @@ namespace Agilent.Physics.AdvancedMath
         {
             // Index i maps to x = -1 + i·step with step = 2/(length-1). x then runs symmetrically
             // from -1 to 1, so Σx = 0 and the slope is simply Σxy/Σx². length must be at least 2.
-            double x = 2.0 / (length - 1);
-            double xsquare = -1.0;
+            double step = 2.0 / (length - 1);
+            double x = -1.0;
 
             double sy = 0.0;
             double sxy = 0.0;
@@ -31,9 +31,9 @@ namespace Agilent.Physics.AdvancedMath
                 double y = yIn[i + arrayOffset];
 
                 sy += y;
-                sx2 += xsquare * xsquare;
-                sxy += xsquare * y;
-                xsquare += x;
+                sx2 += x * x;
+                sxy += x * y;
+                x += step;
             }
             slope = sxy / sx2;
             // The mean is the fit at x = 0. Subtracting the slope moves it to x = -1, which is
@@ -42,7 +42,7 @@ namespace Agilent.Physics.AdvancedMath
 
             // Converts to a slope per index. For y = [1, 3, 5]: step 1, Σy 9, Σxy 4, Σx² 2, slope
             // 2, offset 1, so y = 1 + 2i.
-            slope = slope * x;
+            slope = slope * step;
         }
 
         public static void Detrend(double[] yIn, int arrayOffset, int length)
@@ -175,7 +175,7 @@ namespace Agilent.Physics.AdvancedMath
             // start offsets only y, so y needs start + x.Length values.
             int y_lower_local = y.InnerLowerBound + start;
 
-            // Calc SUMx*y
+            // Calc SUMx^k
             for (int index = 0; index < x.Length; index++)
             {
                 // sums[k] collects Σx^k for k from 1 to 2·terms-1. sums[0] is the point count, set
