@@ -72,7 +72,7 @@ namespace Agilent.Physics
                     // Old & Common way is to process Requirements without custom requirements handlers
                     // e.g. <Requires>LO+RF+IF|FIQ_MainRF</Requires>
 				    char[] delimiters = "+|".ToCharArray();
-				    string tempOpsExpression = (m_Requirement.Clone()) as string;
+				    string tempOpsExpression = m_Requirement;
 				    string[] hardwareStrings = m_Requirement.Split(delimiters);
 
 				    foreach (string hardwareName in hardwareStrings)
@@ -119,7 +119,7 @@ namespace Agilent.Physics
 							    bool found = false;
 							    for (int j = 0; found == false && j < hwMgrTypesAsStrings.Length; j++)
 							    {
-								    found = (String.Compare(currentHWNameStr, hwMgrTypesAsStrings[j]) == 0) ? true : false;
+								    found = String.Compare(currentHWNameStr, hwMgrTypesAsStrings[j]) == 0;
 							    }
 							    if (found)
 							    {

@@ -60,7 +60,7 @@ namespace Agilent.Physics
         {
             lock(m_cache)
             {
-                if (!m_cache.ContainsKey(type) && !m_cache.ContainsKey(type))
+                if (!m_cache.ContainsKey(type))
                 {
                     Exception lastEx = null;
                     // Up to m_maxCount (5) attempts, 10 ms apart, are made while the lock is held.

@@ -25,7 +25,6 @@ namespace Keysight.Physics
             double sweepTime, int numPoints, ImageProtectedTraceMode writeMode, bool isSweep)
         {
             nAvg = Math.Max(1, nAvg);
-            DetectorMode d = det;
 
             switch (det)
             {
@@ -33,8 +32,7 @@ namespace Keysight.Physics
                 case DetectorMode.SampleBlank:
                     // SampleBlank is treated as Sample. This also selects the worst-case branch
                     // below when there is no sweep.
-                    d = DetectorMode.Sample;
-                    return AutoExcursionSampleAvgDet(rbw, vbw, span, a, nAvg, d, sweepTime, numPoints, writeMode, isSweep);
+                    return AutoExcursionSampleAvgDet(rbw, vbw, span, a, nAvg, DetectorMode.Sample, sweepTime, numPoints, writeMode, isSweep);
                 case DetectorMode.NegativePeak:
                     return AutoExcursionNegPeak(rbw, vbw, span, a, nAvg, sweepTime, numPoints, writeMode, isSweep);
                 case DetectorMode.NormalDetector:

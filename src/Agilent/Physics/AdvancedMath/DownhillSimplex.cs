@@ -730,7 +730,7 @@ namespace Agilent.Physics.AdvancedMath
 
             // An empty array gives 0/0, which is NaN. The sums below then stay at 0.0, so the
             // result is zero.
-            double average = total / (double)measValues.Length;
+            double average = total / measValues.Length;
             double sumOfSquares = 0.0;
             for (int ii = 0; ii < measValues.Length; ii++)
             {

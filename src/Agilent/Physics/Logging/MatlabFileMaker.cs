@@ -59,8 +59,7 @@ namespace Agilent.Physics.Logging
 				headerText += pad;
 
 				// write header with zeros to clear it at the end...
-				char[] buff = new char[124];
-				buff = headerText.ToCharArray(0, 124);
+				char[] buff = headerText.ToCharArray(0, 124);
 				// BinaryWriter encodes chars as UTF-8, so this stays 124 bytes only while the text
 				// is ASCII.
 				m_Writer.Write(buff, 0, 124);
@@ -79,7 +78,7 @@ namespace Agilent.Physics.Logging
 		{
 			if (m_Writer != null)
 			{
-				((IDisposable)m_Writer).Dispose();
+				m_Writer.Dispose();
 				m_Writer = null;
 			}
 		}
@@ -165,7 +164,7 @@ namespace Agilent.Physics.Logging
 						// Create arrays based on fields
 						binWriter.Write((UInt32)MATFILE_DATATYPE.miINT8);
 						binWriter.Write((UInt32)name.Length);
-						char[] arrayBytes = (name + new string(' ', (int)(paddedNameLen - name.Length))).ToCharArray();
+						char[] arrayBytes = (name + new string(' ', paddedNameLen - name.Length)).ToCharArray();
 						for (int i = name.Length; i < paddedNameLen; i++)
 						{
 							arrayBytes[i] = (char)0;
@@ -295,7 +294,7 @@ namespace Agilent.Physics.Logging
 			// Create arrays based on fields
 			m_Writer.Write((UInt32)MATFILE_DATATYPE.miINT8);
 			m_Writer.Write((UInt32)name.Length);
-			char[] arrayBytes = (name + new string(' ', (int)(paddedNameLen - name.Length))).ToCharArray();
+			char[] arrayBytes = (name + new string(' ', paddedNameLen - name.Length)).ToCharArray();
 			for (int i = name.Length; i < paddedNameLen; i++)
 			{
 				arrayBytes[i] = (char)0;
@@ -474,7 +473,7 @@ namespace Agilent.Physics.Logging
 					writer.Write((UInt32)data.Length);
 					writer.Write((UInt32)MATFILE_DATATYPE.miINT8);
 					writer.Write((UInt32)name.Length);
-					char[] arrayBytes = (name + new string(' ', (int)(paddedNameLen - name.Length))).ToCharArray();
+					char[] arrayBytes = (name + new string(' ', paddedNameLen - name.Length)).ToCharArray();
 					for (int i = name.Length; i < paddedNameLen; i++)
 					{
 						arrayBytes[i] = (char)0;
@@ -489,7 +488,7 @@ namespace Agilent.Physics.Logging
 						writer.Write(pad);
 					}
 				}
-				catch (Exception e)
+				catch (Exception)
 				{
 					// Reset
 					result = false;
@@ -599,7 +598,7 @@ namespace Agilent.Physics.Logging
 					m_Writer.Write((UInt32)(data.Length / 2));
 					m_Writer.Write((UInt32)MATFILE_DATATYPE.miINT8);
 					m_Writer.Write((UInt32)name.Length);
-					char[] arrayBytes = (name + new string(' ', (int)(paddedNameLen - name.Length))).ToCharArray();
+					char[] arrayBytes = (name + new string(' ', paddedNameLen - name.Length)).ToCharArray();
 					for (int i = name.Length; i < paddedNameLen; i++)
 					{
 						arrayBytes[i] = (char)0;
@@ -608,21 +607,18 @@ namespace Agilent.Physics.Logging
 					m_Writer.Write((UInt32)MATFILE_DATATYPE.miDOUBLE);
 					// An odd length drops the last value here but not in the length written above.
 					m_Writer.Write((UInt32)(data.Length / 2 * 8));
-					double valueD;
 					for (int i = 0; i < data.Length; i += 2)
 					{
-						valueD = (Double)(data[i]);
-						m_Writer.Write(valueD);
+						m_Writer.Write(data[i]);
 					}
 					m_Writer.Write((UInt32)MATFILE_DATATYPE.miDOUBLE);
 					m_Writer.Write((UInt32)(data.Length / 2 * 8));
 					for (int i = 0; i < data.Length; i += 2)
 					{
-						valueD = (Double)(data[i + 1]);
-						m_Writer.Write(valueD);
+						m_Writer.Write(data[i + 1]);
 					}
 				}
-				catch (Exception e)
+				catch (Exception)
 				{
 					// Reset
 					result = false;
@@ -659,7 +655,7 @@ namespace Agilent.Physics.Logging
 					m_Writer.Write((UInt32)(data.Length));
 					m_Writer.Write((UInt32)MATFILE_DATATYPE.miINT8);
 					m_Writer.Write((UInt32)name.Length);
-					char[] arrayBytes = (name + new string(' ', (int)(paddedNameLen - name.Length))).ToCharArray();
+					char[] arrayBytes = (name + new string(' ', paddedNameLen - name.Length)).ToCharArray();
 					for (int i = name.Length; i < paddedNameLen; i++)
 					{
 						arrayBytes[i] = (char)0;
@@ -667,15 +663,13 @@ namespace Agilent.Physics.Logging
 					m_Writer.Write(arrayBytes, 0, arrayBytes.Length);
 					m_Writer.Write((UInt32)MATFILE_DATATYPE.miINT32);
 					m_Writer.Write((UInt32)(data.Length * 4));
-					Int32 valueD;
 					for (int i = 0; i < data.Length; i++)
 					{
-						valueD = data[i];
-						m_Writer.Write(valueD);
+						m_Writer.Write(data[i]);
 					}
 					m_Writer.Write(new byte[dataPaddingLen]);
 				}
-				catch (Exception e)
+				catch (Exception)
 				{
 					// Reset
 					result = false;
@@ -717,20 +711,18 @@ namespace Agilent.Physics.Logging
 					m_Writer.Write((UInt32)(1));
 					m_Writer.Write((UInt32)MATFILE_DATATYPE.miINT8);
 					m_Writer.Write((UInt32)name.Length);
-					char[] arrayBytes = (name + new string(' ', (int)(paddedNameLen - name.Length))).ToCharArray();
+					char[] arrayBytes = (name + new string(' ', paddedNameLen - name.Length)).ToCharArray();
 					for (int i = name.Length; i < paddedNameLen; i++)
 					{
 						arrayBytes[i] = (char)0;
 					}
 					m_Writer.Write(arrayBytes, 0, arrayBytes.Length);
-					Int32 valueD;
 					// A packed tag: the byte count 4 is in the high half and miINT32 (5) in the
 					// low half.
 					m_Writer.Write((UInt32)0x00040005);
-					valueD = datum;
-					m_Writer.Write(valueD);
+					m_Writer.Write(datum);
 				}
-				catch (Exception e)
+				catch (Exception)
 				{
 					// Reset
 					result = false;

@@ -13,8 +13,8 @@ namespace Agilent.Physics.Timing
         {
             // The time fraction is hour*0.01 + minute*0.0001 + second*0.000001. For example,
             // 14:05:07 gives .140507 after the YYYYMMDD integer part.
-            return dateTime.Year * 10000 + (double)dateTime.Month * 100 + (double)dateTime.Day * 1 +
-                (double)dateTime.Hour * 0.01 + (double)dateTime.Minute * 0.0001 + (double)dateTime.Second * 0.000001;
+            return dateTime.Year * 10000 + dateTime.Month * 100 + dateTime.Day +
+                dateTime.Hour * 0.01 + dateTime.Minute * 0.0001 + dateTime.Second * 0.000001;
         }
 
         public static DateTime CalFileEntryToDateTime(double value)
