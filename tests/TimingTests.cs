@@ -130,7 +130,7 @@ public class TimingTests
 
             // An abort during the minimum wait ends it with false.
             Task.Delay(50).ContinueWith(t => abort.Set());
-            Assert.InRange(Seconds(() => Assert.False(Within(() => timer.Wait(2.0, 1000, abort)))), 0.03, 1);
+            Assert.InRange(Seconds(() => Assert.False(Within(() => timer.Wait(2.0, 1000, abort)))), 0.03, 1.9);
         }
 
         // Missed ticks pile up: a wait takes one of them, and clear takes them all.

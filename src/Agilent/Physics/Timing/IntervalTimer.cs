@@ -113,15 +113,17 @@ namespace Agilent.Physics.Timing
 
         private void SignalNewInterval()
         {
-            Monitor.Enter(m_Lock);
             // The count is raised before Set and under the lock, so a waiter that wakes sees the
-            // new tick. A thread that is being stopped signals nothing.
-            if (!m_Exiting)
+            // new tick. A thread that is being stopped signals nothing. The lock block gives the
+            // lock back when Dispose aborts this thread while it holds it.
+            lock (m_Lock)
             {
-                m_IntervalCount += 1;
-                m_Signal.Set();
+                if (!m_Exiting)
+                {
+                    m_IntervalCount += 1;
+                    m_Signal.Set();
+                }
             }
-            Monitor.Exit(m_Lock);
         }
 
         private void IntervalTimeOut(object src, ElapsedEventArgs args)
